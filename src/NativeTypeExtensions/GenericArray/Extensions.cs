@@ -54,10 +54,10 @@ namespace Cyreza.EllaNor.NativeTypeExtensions.GenericArray {
             throw new ArgumentOutOfRangeException("startIndex");
          }
 
-         // thisArray must hold length - startIndex elements. With startIndex 0 it compares
-         // array[0..length-1], but with a non-zero startIndex the two checks use different counts.
-         // Elements are matched with Equals, not reference identity.
-         if(thisArray.Length != (length - startIndex) || array.Length < (startIndex + length)) {
+         // thisArray must hold length - startIndex elements, compared with array[startIndex..length-1],
+         // so array must hold length elements. Elements are matched with Equals, not reference
+         // identity.
+         if(thisArray.Length != (length - startIndex) || array.Length < length) {
             return false;
          }
 
