@@ -27,8 +27,8 @@ namespace Cyreza.EllaNor.IO
       }
    }
    /// <summary>
-   /// Bus values are not yet read or written; Output and Input go through private helpers that do
-   /// nothing and read back 0.
+   /// Writes and reads a bus value through its pins: each pin carries the bits of its Mask, High for
+   /// a set bit, or Low when Inverted. Output and Input first set every pin to Direction.
    /// </summary>
    public class IOBus
    {
@@ -68,19 +68,36 @@ namespace Cyreza.EllaNor.IO
 
       private void _UpdatePinDirections( )
       {
-
+         foreach( IOBusPin busPin in Pins)
+         {
+            busPin.Pin.Direction = Direction;
+         }
       }
       private UInt64 _GetOutputs( )
       {
-         return 0;
+         UInt64 value = 0;
+         foreach( IOBusPin busPin in Pins)
+         {
+            if( (busPin.Pin.Output == PinState.High) != Inverted) value |= busPin.Mask;
+         }
+         return value;
       }
       private void _SetOutputs( UInt64 value)
       {
-
+         foreach( IOBusPin busPin in Pins)
+         {
+            Boolean high = ((value & busPin.Mask) != 0) != Inverted;
+            busPin.Pin.Output = high ? PinState.High : PinState.Low;
+         }
       }
       private UInt64 _GetInputs( )
       {
-         return 0;
+         UInt64 value = 0;
+         foreach( IOBusPin busPin in Pins)
+         {
+            if( (busPin.Pin.Input == PinState.High) != Inverted) value |= busPin.Mask;
+         }
+         return value;
       }
    }
 }
