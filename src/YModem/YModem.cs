@@ -101,9 +101,11 @@ namespace Cyreza.EllaNor.YModem
                   break;
 
                case YModemState.Completing:
-                  // Either C or ACK after EOT moves on to the closing empty header.
+                  // Either C or ACK after EOT moves on to the closing empty header; an ACK is
+                  // followed by the C that asks for it.
                   if (responseCode == C || responseCode == ACK)
                   {
+                     if (responseCode == ACK) ReadByte(stream);       // consume the "C" after the EOT's ACK...
                      state = YModemState.SendingEmptyHeader;
                   }
                   break;
