@@ -6,6 +6,8 @@ namespace Cyreza.EllaNor.Tests
 {
    public class IOTests
    {
+      // IOPort assigns the pin fields by reflection.
+#pragma warning disable CS0649
       private class Board : StandInIOPort
       {
          public IOPin D0, D1, D2;
@@ -15,6 +17,7 @@ namespace Cyreza.EllaNor.Tests
          [IOPin( Skip = true)]
          public IOPin D4;
       }
+#pragma warning restore CS0649
 
       [Fact]
       public void PinsAreMadeFromMemberNamesAndAttributes( )

@@ -28,7 +28,8 @@ namespace Cyreza.EllaNor.IO
    }
    /// <summary>
    /// Writes and reads a bus value through its pins: each pin carries the bits of its Mask, High for
-   /// a set bit, or Low when Inverted. Output and Input first set every pin to Direction.
+   /// a set bit, or Low when Inverted. Writing Output and reading Input first set every pin to
+   /// Direction.
    /// </summary>
    public class IOBus
    {
