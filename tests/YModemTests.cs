@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Ports;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Cyreza.EllaNor.YModem;
 using Xunit;
 
@@ -57,6 +58,24 @@ namespace Cyreza.EllaNor.Tests
             Assert.Equal( "Abort request received.", e.Message);
             receiver.Kill( true);
          }
+         Directory.Delete( folder, true);
+      }
+
+      [Fact]
+      public void SendFileTimesOutWhenTheReceiverIsSilent( )
+      {
+         string folder = Directory.CreateTempSubdirectory( "ymodem").FullName;
+         int timeout = YModem.YModem.Timeout;
+         YModem.YModem.Timeout = 500;
+         using (Process receiver = StartReceiver( folder, "sleep 10"))
+         using (SerialPort port = new SerialPort( Path.Combine( folder, "tty"), 115200))
+         {
+            port.Open( );
+            Task send = Task.Run( ( ) => YModem.YModem.SendFile( port.BaseStream, "a", new byte[200], DateTime.UtcNow));
+            Assert.Throws<AggregateException>( ( ) => send.Wait( 5000));
+            receiver.Kill( true);
+         }
+         YModem.YModem.Timeout = timeout;
          Directory.Delete( folder, true);
       }
 

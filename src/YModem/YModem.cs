@@ -179,6 +179,7 @@ namespace Cyreza.EllaNor.YModem
       private static int ReadByte(Stream stream)
       {
          long start = DateTime.Now.Ticks;
+         if (stream.CanTimeout) stream.ReadTimeout = YModem.Timeout;       // a blocking stream throws after Timeout too...
 
          int readResult = -1;
          while (readResult == -1)
