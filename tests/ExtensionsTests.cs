@@ -32,6 +32,7 @@ namespace Cyreza.EllaNor.Tests
          Assert.False( new[] { 3, 5 }.EqualsToSubset( array, 2, 4));
          Assert.True( new[] { 1, 2 }.EqualsToSubset( array, 0, 2));
          Assert.False( new[] { 4, 5 }.EqualsToSubset( array, 3, 5));
+         Assert.True( new[] { "b", null }.EqualsToSubset( new[] { "a", "b", null }, 1, 3));
          Assert.Throws<ArgumentOutOfRangeException>( ( ) => new[] { 1 }.EqualsToSubset( array, -1, 0));
          Assert.Throws<ArgumentNullException>( ( ) => new[] { 1 }.EqualsToSubset( null, 0, 1));
       }

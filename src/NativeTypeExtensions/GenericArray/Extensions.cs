@@ -62,7 +62,7 @@ namespace Cyreza.EllaNor.NativeTypeExtensions.GenericArray {
          }
 
          for(int i = 0; i < thisArray.Length; i++) {
-            if(!(thisArray.GetValue(i).Equals(array.GetValue(i + startIndex)))) {
+            if(!(Equals(thisArray.GetValue(i), array.GetValue(i + startIndex)))) {
                return false;
             }
          }
