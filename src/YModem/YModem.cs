@@ -33,6 +33,7 @@ namespace Cyreza.EllaNor.YModem
          int endOfBlockPosition = 0;
          int badResponseCount = 0;
          string badResponses = "";
+         if (stream.CanTimeout) stream.ReadTimeout = Timeout;       // a blocking stream throws after Timeout too...
 
          YModemState state = YModemState.AwaitingStart;
 
@@ -179,7 +180,6 @@ namespace Cyreza.EllaNor.YModem
       private static int ReadByte(Stream stream)
       {
          long start = DateTime.Now.Ticks;
-         if (stream.CanTimeout) stream.ReadTimeout = YModem.Timeout;       // a blocking stream throws after Timeout too...
 
          int readResult = -1;
          while (readResult == -1)
